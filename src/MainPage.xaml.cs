@@ -235,7 +235,7 @@ namespace speaktome
                     {
                         try
                         {
-                            recognizer.StopContinuousRecognitionAsync();
+                            recognizer?.StopContinuousRecognitionAsync();
                         }
                         catch (Exception ex)
                         {
