@@ -77,7 +77,7 @@ namespace Phone
             string[] words = command.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             string verb = words.FirstOrDefault() ?? "";
             object view = words.Length > 1 ? Front.FindByName<object>(words[1]) : null;
-            if (verb == "say" && words.Length > 1)
+            if (verb == "say")
                 SpeechRecognizer.Hear(string.Join(" ", words.Skip(1))).Wait();
             else if (verb == "back")
             {
@@ -140,7 +140,7 @@ namespace Phone
         /// <summary>
         /// The app's image resource whose bytes the button shows.
         /// </summary>
-        static string Icon(ImageSource source)
+        public static string Icon(ImageSource source)
         {
             if (!(source is StreamImageSource image))
                 return "no icon";
