@@ -56,7 +56,6 @@ namespace Phone
 
         public App App { get; }
 
-
         /// <summary>
         /// The page in front: the top of the modal stack, else the main page.
         /// </summary>
@@ -90,8 +89,8 @@ namespace Phone
                 output.WriteLine($"No view named {words[1]} on {Front.GetType().Name}.");
             else if (verb == "tap" && view is ImageButton button)
                 button.SendClicked();
-            else if (verb == "tap" && view is View tapped && tapped.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
-                tapped.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(tapped);
+            else if (verb == "tap" && view is View tapped && tapped.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer gesture)
+                gesture.SendTapped(tapped);
             else if (verb == "pick" && view is Picker picker && Number(words, out double item) && item >= 0 && item < picker.Items.Count)
                 picker.SelectedIndex = (int)item;
             else if (verb == "slide" && view is Slider slider && Number(words, out double value))

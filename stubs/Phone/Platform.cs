@@ -46,16 +46,16 @@ namespace Phone
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) =>
             size switch { NamedSize.Micro => 10, NamedSize.Medium => 17, NamedSize.Large => 22, _ => 14 };
 
-        public Ticker CreateTicker() => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public string GetHash(string input) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public string GetMD5Hash(string input) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public Color GetNamedColor(string name) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public void OpenUriAction(Uri uri) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
-        public void QuitApplication() => throw new NotSupportedException(System.Reflection.MethodBase.GetCurrentMethod().Name);
+        public Ticker CreateTicker() => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public string GetHash(string input) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public string GetMD5Hash(string input) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public Color GetNamedColor(string name) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public void OpenUriAction(Uri uri) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
+        public void QuitApplication() => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
     }
 
     /// <summary>
