@@ -46,6 +46,7 @@ namespace Phone
         public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) =>
             size switch { NamedSize.Micro => 10, NamedSize.Medium => 17, NamedSize.Large => 22, _ => 14 };
 
+        // The app asks none of these of the phone.
         public Ticker CreateTicker() => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
         public string GetHash(string input) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
         public string GetMD5Hash(string input) => throw new NotSupportedException(MethodBase.GetCurrentMethod().Name);
