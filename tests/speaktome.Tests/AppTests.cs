@@ -37,10 +37,10 @@ namespace speaktome.Tests
             Directory.Delete(data, true);
         }
 
-        Phone.Phone Start(string platform = "Android")
+        void Start(string platform = "Android")
         {
             App.db?.Close();
-            return phone = new Phone.Phone(platform, output);
+            phone = new Phone.Phone(platform, output);
         }
 
         void Do(params string[] commands)
