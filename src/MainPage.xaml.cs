@@ -49,7 +49,7 @@ namespace speaktome
             Apply_Color();
         }
 
-        protected override void OnDisappearing()
+        protected override async void OnDisappearing()
         {
             base.OnDisappearing();
 
@@ -57,7 +57,8 @@ namespace speaktome
             {
                 try
                 {
-                    recognizer.StopContinuousRecognitionAsync();
+                    await recognizer.StopContinuousRecognitionAsync();
+                    recognizer.Dispose();
                     // Dropping the recognizer makes the next Sel_Speak build a new one with the
                     // language and font size saved at that time.
                     recognizer = null;

@@ -28,7 +28,7 @@ namespace Microsoft.CognitiveServices.Speech
         public SpeechRecognitionResult Result { get; internal set; }
     }
 
-    public class SpeechRecognizer
+    public class SpeechRecognizer : IDisposable
     {
         static readonly List<SpeechRecognizer> listening = new List<SpeechRecognizer>();
 
@@ -51,6 +51,12 @@ namespace Microsoft.CognitiveServices.Speech
             lock (listening)
                 listening.Remove(this);
             return Task.CompletedTask;
+        }
+
+        public void Dispose()
+        {
+            StopContinuousRecognitionAsync();
+            Recognized = null;
         }
 
         /// <summary>
