@@ -175,14 +175,13 @@ namespace speaktome
                 try
                 {
                     await recognizer.StartContinuousRecognitionAsync();
+                    is_speaking = true;
+                    ai_speak.IsRunning = true;
                 }
                 catch (Exception ex)
                 {
                     UpdateTranscription(ex.Message);
                 }
-
-                is_speaking = true;
-                ai_speak.IsRunning = true;
             }
 
             //Actualiza boton
