@@ -91,19 +91,17 @@ namespace speaktome
 
             // All options live in the single App_Settings row with id '10001'; if that row is
             // missing, the label keeps its previous text.
-            List<App_Settings> _settings = App.db.Query<Model.App_Settings>("select * from App_Settings where settings_id = '10001'");
+            List<App_Settings> _settings = App.db.Query<App_Settings>("select * from App_Settings where settings_id = '10001'");
 
             if (_settings.Count > 0)
             {
-                Model.App_Settings _apply = _settings[0];
+                App_Settings _apply = _settings[0];
 
-                List<Languages> _apply_language = App.db.Query<Model.Languages>("select * from Languages where language = ?", _apply.language);
+                List<Languages> _apply_language = App.db.Query<Languages>("select * from Languages where language = ?", _apply.language);
 
                 if (_apply_language.Count > 0)
                 {
-                    Languages _language = _apply_language[0];
-
-                    lbl_language.Text = _language.lang_name;
+                    lbl_language.Text = _apply_language[0].lang_name;
                 }
             }
         }
@@ -131,10 +129,10 @@ namespace speaktome
                 // This is used when no settings row exists.
                 string language = "en-US";
 
-                List<Model.App_Settings> _settings = App.db.Query<Model.App_Settings>("select * from App_Settings where settings_id = '10001'");
+                List<App_Settings> _settings = App.db.Query<App_Settings>("select * from App_Settings where settings_id = '10001'");
                 if (_settings.Count > 0)
                 {
-                    Model.App_Settings _apply = _settings[0];
+                    App_Settings _apply = _settings[0];
 
                     //Asigna
                     language = _apply.language;
@@ -201,10 +199,10 @@ namespace speaktome
                     int stop_input = 0;
 
                     //Busca Configuracion
-                    List<Model.App_Settings> _settings = App.db.Query<Model.App_Settings>("select * from App_Settings where settings_id = '10001'");
+                    List<App_Settings> _settings = App.db.Query<App_Settings>("select * from App_Settings where settings_id = '10001'");
                     if (_settings.Count > 0)
                     {
-                        Model.App_Settings _apply = _settings[0];
+                        App_Settings _apply = _settings[0];
 
                         // When clear_text is 1, only the latest phrase is shown.
                         if (_apply.clear_text == 1)
@@ -225,8 +223,7 @@ namespace speaktome
                     }
                     else
                     {
-                        string _text = text_written.Text;
-                        text_written.Text = newText + "\n\n" + _text;
+                        text_written.Text = newText + "\n\n" + text_written.Text;
                     }
 
                     // When stop_input is 1, listening ends after one recognised phrase and the
