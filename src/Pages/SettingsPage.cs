@@ -23,10 +23,10 @@ namespace speaktome.Pages
             if (settings.Count > 0)
             {
                 App_Settings current_settings = settings.First();
-                sample_text.FontSize = Convert.ToInt32(current_settings.fontsize);
+                sample_text.FontSize = current_settings.fontsize;
                 // The slider only allows 16 to 40. Setting Value raises Fontsize_Changed, so a
                 // stored value outside that range is clamped and written back.
-                s_fontsize.Value = Convert.ToInt32(current_settings.fontsize);
+                s_fontsize.Value = current_settings.fontsize;
                 sc_color.SelectedSegment = current_settings.fontcolor;
                 sc_clear.SelectedSegment = current_settings.clear_text;
                 sc_insert.SelectedSegment = current_settings.insert_text;
@@ -48,7 +48,7 @@ namespace speaktome.Pages
 		{
 
 			// Only iOS gets the Update_Settings message before the modal closes.
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 				MessagingCenter.Send((object)this, "Update_Settings");
 			Navigation.PopModalAsync(false);
 		}
@@ -103,8 +103,8 @@ namespace speaktome.Pages
 
 		private void Fontsize_Changed(object sender, ValueChangedEventArgs args)
 		{
-			// The cast truncates, so 23.7 becomes 23. The value is stored as text and read back
-			// with Convert.ToInt32.
+			// The cast truncates, so 23.7 becomes 23. The value is stored as text, which SQLite's
+			// integer column turns back into a number.
 			int fontsize = (int)args.NewValue;
 			sample_text.FontSize = fontsize;
 			App.db.Query<App_Settings>(
@@ -181,7 +181,7 @@ namespace speaktome.Pages
 				// white-on-black scheme.
 				if (current_settings.fontcolor == 0)
 				{
-					if (Device.RuntimePlatform == "Android")
+					if (Device.RuntimePlatform == Device.Android)
 					{
 						sc_color.SelectedTextColor = Color.White;
 						sc_clear.SelectedTextColor = Color.White;
@@ -207,7 +207,7 @@ namespace speaktome.Pages
 				}
 				else
 				{
-					if (Device.RuntimePlatform == "Android")
+					if (Device.RuntimePlatform == Device.Android)
 					{
 						sc_color.SelectedTextColor = Color.Black;
 						sc_clear.SelectedTextColor = Color.Black;
@@ -234,7 +234,7 @@ namespace speaktome.Pages
 			}
 			// This runs after both colour schemes, so on iOS sc_stop's tint is always DimGray and
 			// the segment backgrounds are always light grey.
-			if (Device.RuntimePlatform == "iOS")
+			if (Device.RuntimePlatform == Device.iOS)
 			{
 				sc_stop.TintColor = Color.DimGray;
 				sc_color.BackgroundColor = Color.FromHex("#ebebeb");
